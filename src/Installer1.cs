@@ -47,9 +47,9 @@ namespace IndihiangInstaller
 			RegistryKey installPath2 = null;
 			try
 			{
-				string newText = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-				// Explorer replaces %1 with the clicked file's path.
-				newText += "\\indihiang.exe %1";
+				string newText = "\"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+				// Explorer replaces %1 with the clicked file's path; both paths are quoted, as they may hold spaces.
+				newText += "\\indihiang.exe\" \"%1\"";
 				installPath1 = Registry.ClassesRoot.CreateSubKey(MenuName);
 				// The empty value name sets the key's default value, which Explorer shows as the
 				// menu text.

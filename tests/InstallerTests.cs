@@ -35,8 +35,8 @@ public class InstallerTests
 		Install();
 		Assert.False(string.IsNullOrEmpty((string)Default(Menu)));
 		string command = (string)Default(Command);
-		Assert.StartsWith(Path.GetDirectoryName(Built.Location) + "\\", command);
-		Assert.EndsWith(".exe %1", command);
+		Assert.StartsWith("\"" + Path.GetDirectoryName(Built.Location) + "\\", command);
+		Assert.EndsWith(".exe\" \"%1\"", command);
 	}
 
 	[Fact]
