@@ -43,19 +43,19 @@ namespace IndihiangInstaller
 		protected override void OnAfterInstall(System.Collections.IDictionary savedState)
 		{
 			CheckSecurity();
-			RegistryKey installPath1 = null;
-			RegistryKey installPath2 = null;
+			RegistryKey menuKey = null;
+			RegistryKey commandKey = null;
 			try
 			{
 				string newText = "\"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				// Explorer replaces %1 with the clicked file's path; both paths are quoted, as they may hold spaces.
 				newText += "\\indihiang.exe\" \"%1\"";
-				installPath1 = Registry.ClassesRoot.CreateSubKey(MenuName);
+				menuKey = Registry.ClassesRoot.CreateSubKey(MenuName);
 				// The empty value name sets the key's default value, which Explorer shows as the
 				// menu text.
-				if(installPath1 != null) installPath1.SetValue("", "Analyze with Indihiang");
-				installPath2 = Registry.ClassesRoot.CreateSubKey(Command);
-				if(installPath2 != null) installPath2.SetValue("", newText);
+				if(menuKey != null) menuKey.SetValue("", "Analyze with Indihiang");
+				commandKey = Registry.ClassesRoot.CreateSubKey(Command);
+				if(commandKey != null) commandKey.SetValue("", newText);
 			}
 			catch(Exception ex)
 			{
@@ -63,8 +63,8 @@ namespace IndihiangInstaller
 			}
 			finally
 			{
-				if(installPath1 != null) installPath1.Close();
-				if(installPath2 != null) installPath2.Close();
+				if(menuKey != null) menuKey.Close();
+				if(commandKey != null) commandKey.Close();
 			}
 			base.OnAfterInstall(savedState);
 		}
@@ -73,20 +73,20 @@ namespace IndihiangInstaller
 		{
 			try
 			{
-				RegistryKey installPath = Registry.ClassesRoot.OpenSubKey(Command);
+				RegistryKey key = Registry.ClassesRoot.OpenSubKey(Command);
 				// A missing key is skipped, so uninstall still succeeds when the entry is already
 				// gone.
-				if (installPath != null)
+				if (key != null)
 				{
-					installPath.Close();
+					key.Close();
 					// The command subkey must go first, because DeleteSubKey throws while a key
 					// still has subkeys, so MenuName could not be removed before it.
 					Registry.ClassesRoot.DeleteSubKey(Command);
 				}
-				installPath = Registry.ClassesRoot.OpenSubKey(MenuName);
-				if(installPath != null)
+				key = Registry.ClassesRoot.OpenSubKey(MenuName);
+				if(key != null)
 				{
-					installPath.Close();
+					key.Close();
 					Registry.ClassesRoot.DeleteSubKey(MenuName);
 				}
 			}
