@@ -47,15 +47,15 @@ namespace IndihiangInstaller
 			RegistryKey commandKey = null;
 			try
 			{
-				string newText = "\"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+				string commandLine = "\"" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				// Explorer replaces %1 with the clicked file's path; both paths are quoted, as they may hold spaces.
-				newText += "\\indihiang.exe\" \"%1\"";
+				commandLine += "\\indihiang.exe\" \"%1\"";
 				menuKey = Registry.ClassesRoot.CreateSubKey(MenuName);
 				// The empty value name sets the key's default value, which Explorer shows as the
 				// menu text.
 				if(menuKey != null) menuKey.SetValue("", "Analyze with Indihiang");
 				commandKey = Registry.ClassesRoot.CreateSubKey(Command);
-				if(commandKey != null) commandKey.SetValue("", newText);
+				if(commandKey != null) commandKey.SetValue("", commandLine);
 			}
 			catch(Exception ex)
 			{
